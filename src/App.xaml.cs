@@ -1,6 +1,5 @@
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static SomeoneLikeMe.CSApp;
 
 namespace SomeoneLikeMe
 {
@@ -42,7 +41,7 @@ namespace SomeoneLikeMe
 
 		public double ScreenWidth
 		{
-			get => Device.Info.ScreenSize.Width;
+			get => Device.Info.ScaledScreenSize.Width;
 		}
 
 		public static int Debug { get; set; }

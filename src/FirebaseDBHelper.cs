@@ -74,12 +74,15 @@ namespace SomeoneLikeMe
         static FirebaseClient firebase;
         static string MyFirebaseDBUid;
 
+        public int npPersons;
+        public int? npgsRefHold = 0;
+
         static FirebaseDBHelper()
         {
             # region firebase connection initializing
             try
             {
-                firebase = new FirebaseClient("https://app-database.example/");
+                firebase = new FirebaseClient(Environment.GetEnvironmentVariable("SOMEONELIKEME_DB_URL") ?? "https://app-database.example/");
             }
             catch (Exception e)
             {

@@ -67,6 +67,7 @@ namespace SomeoneLikeMe
                     try
                     {
                         SetProperty(ref _Power, value);
+                        LikeRatingEffectingParameterChanged?.Invoke(this, RatingEffectingParameters.Power);
 
                         // Only instances of Like(s) there were created locally in this device, including instances of Like that are contained in Instances (MyLikesList) will be pače Firebase!
                         // (Otherwise an infinite loop of updates all over databse for all users will re-happen once a field in the Db is updated!

@@ -5,16 +5,12 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using System.Windows.Input;
-using static Xamarin.Essentials.Permissions;
 using Xamarin.Essentials;
-using Xamarin.CommunityToolkit.UI.Views;
-using Xamarin.CommunityToolkit.Extensions;
 using static Xamarin.Forms.ImageSource;
 using System.Collections;
 
 using System.Threading;
 using Newtonsoft.Json;
-using Xamarin.CommunityToolkit.Converters;
 
 
 namespace SomeoneLikeMe
@@ -436,6 +432,7 @@ namespace SomeoneLikeMe
         {
             try
             {
+                RecalculateRelativeToOtherLikesProperties();
                 var MutualLikes = Likes.Values.Where(l => SearcherLikes.Any(ll => ll.Name == l.Name));
                 var Sum = MutualLikes.Sum( l => l.RelativeToOtherLikesFracPower);
                 SearchMatchRating = Math.Round(Sum, 1);
@@ -540,13 +537,12 @@ namespace SomeoneLikeMe
     }
 
     /// <summary>
-    /// Shape of a person as read from the database; its Likes hides the base property, so the base
-    /// setter's event hookup and power recompute do not run for it.
+    /// Shape of a person as read from the database; its likes are read into Person.Likes, whose
+    /// relative powers RecalculateMatchRating computes.
     /// </summary>
     public class PersonFromDB : Person
     {
         public string AddRemoveEditLikeName { get; set; } = "";
-        public Dictionary<string, Like> Likes { get; set; }
         public List<object> DbSelectedCountries { get; set; }
         public List<object> DbSelectedCities { get; set; }
         public PersonFromDB()

@@ -1,9 +1,7 @@
 using Xamarin.Forms;
-using SomeoneLikeMe.View_Models;
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using SomeoneLikeMe.Models;
 using Point = Xamarin.Forms.Point;
 
 namespace SomeoneLikeMe

@@ -1,11 +1,7 @@
 #pragma warning disable RCS1036
 
-using MarcTron.Plugin;
 using Multilingual;
 using Newtonsoft.Json;
-using SomeoneLikeMe.MyPages;
-using SomeoneLikeMe.MyPages.ChatPage;
-using SomeoneLikeMe.MyUserControls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -125,18 +121,6 @@ namespace SomeoneLikeMe
                 grid.Children.Add(stack);
                 return grid;
             });
-        }
-
-        /// <summary>
-        /// Page resources win over application resources, so a page can override a shared
-        /// converter. If neither has the key, the application dictionary indexer throws instead of
-        /// returning null.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out object value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

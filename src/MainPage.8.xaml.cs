@@ -2,7 +2,6 @@ using Firebase;
 using Multilingual;
 using MyUserControls;
 using Newtonsoft.Json;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TouchTracking;
@@ -12,7 +11,6 @@ using Xamarin.Forms.PlatformConfiguration;
 
 namespace SomeoneLikeMe
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
         /// <summary>

@@ -108,7 +108,7 @@ namespace SomeoneLikeMe
                 return CreateCountBadge(parentValues);
             }
         }
-        private sealed partial class ci
+        private sealed partial class ca
         {
             internal object[] parentValues;
             internal MainPage root;

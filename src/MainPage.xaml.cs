@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TouchTracking;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -49,6 +48,7 @@ namespace SomeoneLikeMe
             try
             {
                 InitializeComponent();
+                SetCodeBuiltTemplates();
 
                 // The page stays dimmed and disabled while the saved profile loads. Nothing here
                 // sets it back, so re-enabling has to happen elsewhere.
@@ -177,6 +177,7 @@ namespace SomeoneLikeMe
                             // a location was found.
                             await Task.Delay(1000);
                             await MvmME.FetchAndOrgenizePersonsLikeMe();
+                            await Device.InvokeOnMainThreadAsync(DelayedOneOffInitAsync);
                         }
                     }
                     catch (AggregateException aggEx)
@@ -191,6 +192,25 @@ namespace SomeoneLikeMe
             {
 
             }
+        }
+
+        /// <summary>
+        /// Registers the templates built in code, which XAML can't call, and hangs those that the
+        /// named elements show.
+        /// </summary>
+        void SetCodeBuiltTemplates()
+        {
+            Resources.Add("TagDataTemplate", new DataTemplate(new ca { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            Resources.Add("TagsCloudInFrameDataTemplate", CreateLikeTagsTemplate());
+            Resources.Add("HorizontalScrolledItemTemplate", CreateTagTemplate());
+
+            BindableLayout.SetItemTemplate(grdMyTagsCloudInFrame, (DataTemplate)Resources["TagsCloudInFrameDataTemplate"]);
+            BindableLayout.SetItemTemplate(abslSearcherMTCUs, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(grdEnlargedMatchedPersonBoard, new DataTemplate(LoadDataTemplate));
+            collvCountries.ItemTemplate = CreateCountryTemplate();
+            collvCities.ItemTemplate = new DataTemplate(new cf().LoadDataTemplate);
+            BindableLayout.SetItemTemplate(stlSelectedCountries, new DataTemplate(new cg { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(stlSelectedCities, CreateFirstUserCountTemplate());
         }
 
         private async void BlinkErrorWarningSign()
@@ -586,7 +606,7 @@ namespace SomeoneLikeMe
                         TouchPressedLocation = args.Location;
                         // The label's position at press time is the base that later drag offsets
                         // are added to.
-                        TouchTrackingStartLabelTranslateXY = new Point(TouchTrackingStartLabel.Left, TouchTrackingStartLabel.Top);
+                        TouchTrackingStartLabelTranslateXY = new Point(TouchTrackingStartLabel.X, TouchTrackingStartLabel.Y);
 
                         if(MvmME != null)
                         {
@@ -613,7 +633,7 @@ namespace SomeoneLikeMe
                         // A label that has drifted more than 200 units, summing |Left| and |Top|,
                         // is not dragged. For example, Left 150 plus Top 80 gives 230, so it is
                         // skipped.
-                        if(Math.Abs(TouchTrackingStartLabel.Left) + Math.Abs(TouchTrackingStartLabel.Top) > 200)
+                        if(Math.Abs(TouchTrackingStartLabel.X) + Math.Abs(TouchTrackingStartLabel.Y) > 200)
                         {
                             return;
                         }

@@ -134,6 +134,12 @@ namespace SomeoneLikeMe
             get { return _CityByCurrLoc; }
             set { SetProperty(ref _CityByCurrLoc, value); }
         }
+
+        [JsonIgnore]
+        public LikeMode LikeMode { get; set; }
+
+        [JsonIgnore]
+        public LikeMode CurrentLikesMode => LikeMode;
         #endregion
 
         public Me() : base()
@@ -144,6 +150,7 @@ namespace SomeoneLikeMe
 
                 SendEmailToAllSelectedMatchesCommand = new Command(async (param) =>
                 {
+                    await SendEmail(ContactRequestEmail_Subject, ContactRequestEmail_Body, MatchingPersonsLikeMe.Where(p => p.IsSearchMatchSelected).Select(p => p.Email).ToList());
                 });
 
                 SelectGenderCommand = new Command((param) =>
@@ -255,6 +262,18 @@ namespace SomeoneLikeMe
             }
         }
 
+
+        /// <summary>
+        /// A press on a like in the cloud selects it.
+        /// </summary>
+        public void OnLikeWRatingPress(Grid grdPressed, Like like)
+        {
+            SelectedLike = like;
+        }
+
+        public void OnLikeWRatingUnpress(Grid grdPressed, Like like)
+        {
+        }
 
         #region 'Match Setter'
         [JsonIgnore]
@@ -461,6 +480,15 @@ namespace SomeoneLikeMe
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// The same fetch; the sorting and location arguments are not used by it.
+        /// </summary>
+        public Task FetchAndOrgenizePersonsLikeMe(SortingEnums.WorkReportSpreadsheetStyleEnum WorkReportSpreadsheetStyle, SortingEnums.LocationbyCountryOrByCountryAndCityEnum Locationby,
+            bool IsAnyCountry, int nPersons, short refHoldMax, int AlsoAllPersonsWLocationFlags)
+        {
+            return FetchAndOrgenizePersonsLikeMe();
         }
 
         public async Task SendEmail(string subject, string body, List<string> recipients)

@@ -43,4 +43,19 @@ namespace SomeoneLikeMe
     {
         NoWrapSingleLine, WordWrapCentered, CharBreakLeft
     }
+    public enum LikeMode
+    {
+        Show, Select, Delete
+    }
+    public class SortingEnums
+    {
+        public enum WorkReportSpreadsheetStyleEnum
+        {
+            Any
+        }
+        public enum LocationbyCountryOrByCountryAndCityEnum
+        {
+            Country
+        }
+    }
 }

@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Xamarin.CommunityToolkit.Converters;
-using Xamarin.CommunityToolkit.Extensions;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static SomeoneLikeMe.CSApp;
 
 namespace SomeoneLikeMe
 {
@@ -371,6 +367,105 @@ namespace SomeoneLikeMe
 			{
 				return (null);
 			}
+		}
+	}
+	/// <summary>
+	/// The bound number plus the parameter, e.g. a width of 360 with 50 gives 410.
+	/// </summary>
+	class Int2IntPlusParam : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return System.Convert.ToInt32(value) + System.Convert.ToInt32(parameter);
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	/// <summary>
+	/// A card scaled below 1 is a tile, whose inner controls ignore input.
+	/// </summary>
+	class Scale12InputTransparent : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return (double)value < 1;
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	/// <summary>
+	/// A control scaled to 0 is hidden and ignores input.
+	/// </summary>
+	class Scale2InputTransparent : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return (double)value == 0;
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	class BirthYear2Age : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return DateTime.Now.Year - (int)value;
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	/// <summary>
+	/// A single-line tag shows one line; the wrapping modes have no limit (-1).
+	/// </summary>
+	class TagLinebreakAndTextAlignment2LabelMaxLines : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return (TagLinebreakAndTextAlignments)value == TagLinebreakAndTextAlignments.NoWrapSingleLine ? 1 : -1;
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	/// <summary>
+	/// "x,y" to the whole number at the parameter's index, e.g. "12,-30" with "1" gives -30.
+	/// </summary>
+	class CommaSepArgs2IntByParamIndex : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return int.Parse(value.ToString().Split(',')[int.Parse(parameter.ToString())]);
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
+		}
+	}
+	/// <summary>
+	/// A country's name to its numbers of users of each gender; a country nobody selected shows
+	/// nothing.
+	/// </summary>
+	class CounryName2EachGenderNum : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			PlaceWithNumOfPersonsByGender place = null;
+			if (FirebaseDBHelper.dictNumOfEachGenderInCountry?.TryGetValue(value.ToString(), out place) != true)
+				return "";
+			return $"F{place.NumOfStraightF} M{place.NumOfStraightM} GF{place.NumOfGayF} GM{place.NumOfGayM} T{place.NumOfTrance}";
+		}
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotImplementedException();
 		}
 	}
 }
