@@ -59,23 +59,45 @@ namespace SomeoneLikeMe.Tests
         }
 
         /// <summary>
-        /// Starts the app as the phone stand-in does and waits for its start to end. With a saved
-        /// profile it is put under a new key that the preferences keep, so the app loads it;
-        /// without one the app starts as on a new phone.
+        /// A phone with its own preferences. With a saved profile, the profile is put in the
+        /// database under a new key that the preferences keep, so the app loads it; without one
+        /// the app starts as on a new phone. Gives the key.
         /// </summary>
-        public static async Task<MainPage> StartAppAsync(string savedProfile = null)
+        public static async Task<string> NewPhone(string savedProfile = null)
         {
             string preferences = Path.GetTempFileName();
             Environment.SetEnvironmentVariable("SOMEONELIKEME_PREFERENCES", preferences);
-            if (savedProfile != null)
+            if (savedProfile == null)
+                return null;
+            string key = "-test" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(preferences, "MyFirebaseDBUid=" + key);
+            await Put("Users/" + key, savedProfile);
+            return key;
+        }
+
+        /// <summary>
+        /// Starts the app as the phone stand-in does and waits for its start to end.
+        /// </summary>
+        public static async Task<MainPage> StartAppAsync()
+        {
+            LastPage = (MainPage)Host.Phone.Start().MainPage;
+            await Until(() => MainPage.IsPostUIBindingContextSet && LastPage.FindByName<Grid>("gridMain").IsEnabled);
+            return LastPage;
+        }
+
+        public static MainPage LastPage;
+
+        /// <summary>
+        /// A started page, for what only needs one.
+        /// </summary>
+        public static async Task<MainPage> AnyPageAsync()
+        {
+            if (LastPage == null)
             {
-                string key = "-test" + Guid.NewGuid().ToString("N");
-                File.WriteAllText(preferences, "MyFirebaseDBUid=" + key);
-                await Put("Users/" + key, savedProfile);
+                await NewPhone();
+                await StartAppAsync();
             }
-            var page = (MainPage)Host.Phone.Start().MainPage;
-            await Until(() => MainPage.IsPostUIBindingContextSet && page.FindByName<Grid>("gridMain").IsEnabled);
-            return page;
+            return LastPage;
         }
 
         public static async Task<JToken> Get(string path)

@@ -60,12 +60,29 @@ namespace Host
             {
                 var app = new App();
                 Page page = app.MainPage;
+                // as the renderers do: each element on the page is shown by the platform
+                page.DescendantAdded += (s, e) => ShowOnPlatform(e.Element);
+                ShowOnPlatform(page);
                 page.Layout(new Rectangle(0, 0, WidthXf, HeightXf));
                 // as a renderer does: lay the page out again when its content asks for more room
                 page.MeasureInvalidated += (s, e) => Device.BeginInvokeOnMainThread(page.ForceLayout);
                 ((IPageController)page).SendAppearing();
                 return app;
             }).Result;
+        }
+
+        static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled");
+
+        /// <summary>
+        /// Marks the element and all in it as having a renderer, without which Xamarin.Forms
+        /// neither measures nor lays it out.
+        /// </summary>
+        static void ShowOnPlatform(Element element)
+        {
+            if (element is VisualElement visual)
+                IsPlatformEnabled.SetValue(visual, true);
+            foreach (Element child in ((IElementController)element).LogicalChildren)
+                ShowOnPlatform(child);
         }
     }
 
