@@ -86,7 +86,7 @@ namespace SomeoneLikeMe.Tests
 
             Assert.Equal(new object[] { "United Kingdom" }, me.SelectedCountries);
             Assert.Equal(new object[] { "London" }, me.SelectedCities);
-            await UntilDb("Users/" + key, u => (string)u["SelectedCountries"]?[0] == "United Kingdom" && (string)u["SelectedCities"]?[0] == "London");
+            await UntilDb("Users/" + key, u => (string)u["SelectedCountries"]?.FirstOrDefault() == "United Kingdom" && (string)u["SelectedCities"]?.FirstOrDefault() == "London");
         }
 
         [Fact]
@@ -101,7 +101,7 @@ namespace SomeoneLikeMe.Tests
             Assert.Contains("Paris", me.AllCitiesInSelectedCountries);
             Assert.DoesNotContain("London", me.AllCitiesInSelectedCountries);
             await OnMain(() => Find<CollectionView>(page, "collvCities").SelectedItems.Add("Paris"));
-            await UntilDb("Users/" + key, u => (string)u["SelectedCountries"]?[0] == "France" && (string)u["SelectedCities"]?[0] == "Paris");
+            await UntilDb("Users/" + key, u => (string)u["SelectedCountries"]?.FirstOrDefault() == "France" && (string)u["SelectedCities"]?.FirstOrDefault() == "Paris");
             await Until(() => me.NumOfMatchingGenderInCountryAndCity == 2);
 
             await Click(page, "btnClearAllSelectedCountries");

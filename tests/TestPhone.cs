@@ -42,6 +42,8 @@ namespace SomeoneLikeMe.Tests
                 Person("p3@example.com", 1, "Germany", "Berlin", ("JAZZ", 180)),
             })
                 Http.PostAsync(Server.Url + "Users.json", new StringContent(person, Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+            // what the app reads at its start, before any test adds a user
+            FirebaseDBHelper.CreateStaticUsefulLists().Wait();
         }
 
         public void Dispose() => Server.Dispose();
