@@ -200,7 +200,8 @@ namespace SomeoneLikeMe
         /// </summary>
         void SetCodeBuiltTemplates()
         {
-            Resources.Add("TagDataTemplate", new DataTemplate(new ca { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            var parentValues = new object[] { this };
+            Resources.Add("TagDataTemplate", new DataTemplate(new ca { parentValues = parentValues, root = this }.LoadDataTemplate));
             Resources.Add("TagsCloudInFrameDataTemplate", CreateLikeTagsTemplate());
             Resources.Add("HorizontalScrolledItemTemplate", CreateTagTemplate());
 
@@ -209,7 +210,7 @@ namespace SomeoneLikeMe
             BindableLayout.SetItemTemplate(grdEnlargedMatchedPersonBoard, new DataTemplate(LoadDataTemplate));
             collvCountries.ItemTemplate = CreateCountryTemplate();
             collvCities.ItemTemplate = new DataTemplate(new cf().LoadDataTemplate);
-            BindableLayout.SetItemTemplate(stlSelectedCountries, new DataTemplate(new cg { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(stlSelectedCountries, new DataTemplate(new cg { parentValues = parentValues, root = this }.LoadDataTemplate));
             BindableLayout.SetItemTemplate(stlSelectedCities, CreateFirstUserCountTemplate());
         }
 
