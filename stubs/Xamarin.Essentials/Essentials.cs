@@ -101,7 +101,7 @@ namespace Xamarin.Essentials
         {
             string[] places;
             using (var reader = new StreamReader(typeof(Geocoding).Assembly.GetManifestResourceStream("Xamarin.Essentials.Places.txt")))
-                places = reader.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                places = reader.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Where(l => !l.StartsWith("#")).ToArray();
 
             double cosLat = Math.Cos(location.Latitude * Math.PI / 180);
             var nearest = places.Select(p => p.Split(';')).OrderBy(p =>
