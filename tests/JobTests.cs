@@ -26,6 +26,8 @@ namespace SomeoneLikeMe.Tests
 
         static Task Type(Element page, string entry, string text) => OnMain(() => Find<Entry>(page, entry).Text = text);
 
+        static Task StepUp(Element page, string numPick) => OnMain(() => ((IButtonController)((Grid)Find<cvNumPick>(page, numPick).Content).Children[2]).SendClicked());
+
         static Task Tap(View view) => OnMain(() => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view));
 
         [Fact]
@@ -121,7 +123,7 @@ namespace SomeoneLikeMe.Tests
 
             await Click(page, "btnGender1");
             await Click(page, "btnDiet2");
-            await OnMain(() => ((IButtonController)((Grid)Find<cvNumPick>(page, "cvnpHeight").Content).Children[2]).SendClicked());
+            await StepUp(page, "cvnpHeight");
 
             Assert.Equal(Genders.StraightM, me.Gender);
             Assert.Equal(161, me.Height);
@@ -196,7 +198,7 @@ namespace SomeoneLikeMe.Tests
             var jazz = me.SelectedLike;
             Assert.Equal("JAZZ", jazz.Name);
 
-            await OnMain(() => ((IButtonController)((Grid)Find<cvNumPick>(page, "cvnpLikePower").Content).Children[2]).SendClicked());
+            await StepUp(page, "cvnpLikePower");
             Assert.Equal(91, jazz.Power);
             Assert.Equal((91d - 12) / (180 - 12), jazz.RelativeToOtherLikesFracPower, 6);
             await OnMain(() => Find<Slider>(page, "sldLikeInterest").Value = 0.5);

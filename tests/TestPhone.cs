@@ -119,28 +119,27 @@ namespace SomeoneLikeMe.Tests
         /// <summary>
         /// Waits, on the main thread, until the condition holds; fails after the time limit.
         /// </summary>
-        public static async Task Until(Func<bool> condition, int seconds = 20, [CallerArgumentExpression("condition")] string what = null)
+        public static Task Until(Func<bool> condition, int seconds = 20, [CallerArgumentExpression("condition")] string what = null)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!await Device.InvokeOnMainThreadAsync(condition))
-            {
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("Not within " + seconds + " s: " + what);
-                await Task.Delay(50);
-            }
+            return Poll(() => Device.InvokeOnMainThreadAsync(condition), seconds, what);
         }
 
         /// <summary>
         /// Waits until the database holds what is expected at the path.
         /// </summary>
-        public static async Task UntilDb(string path, Func<JToken, bool> condition, int seconds = 20, [CallerArgumentExpression("condition")] string what = null)
+        public static Task UntilDb(string path, Func<JToken, bool> condition, int seconds = 20, [CallerArgumentExpression("condition")] string what = null)
+        {
+            return Poll(async () => condition(await Get(path)), seconds, "in the database at " + path + ": " + what);
+        }
+
+        static async Task Poll(Func<Task<bool>> condition, int seconds, string what)
         {
             var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition(await Get(path)))
+            while (!await condition())
             {
                 if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("Not in the database within " + seconds + " s: " + path + ": " + what);
-                await Task.Delay(100);
+                    throw new TimeoutException("Not within " + seconds + " s: " + what);
+                await Task.Delay(50);
             }
         }
     }
