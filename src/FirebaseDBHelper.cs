@@ -232,7 +232,7 @@ namespace SomeoneLikeMe
         {
             try
             {
-                var PersonsLikeMe1 = AllPersons.Where(person => person.SelectedCountries?.Any(sc => sc != null
+                var PersonsLikeMe1 = AllPersons.Where(person => (person as PersonFromDB)?.FirebaseDbKey != MyFirebaseDBUid).Where(person => person.SelectedCountries?.Any(sc => sc != null
                          && me.SelectedCountries.Any(MyCountry => MyCountry.ToString().ToLower() == sc.ToString().ToLower()
                          )) ?? false).ToList().Where(person => me.SelectedCities.Count > 0 &&
                               (person.SelectedCities.Any(sc => sc != null
@@ -384,7 +384,7 @@ namespace SomeoneLikeMe
                 {
                     var ret = await firebase.Child("Users").OnceAsync<PersonFromDB>();
 
-                    var singleObject = ret.Select(u => u.Object).ToList<Person>(); // get All persons from DB
+                    var singleObject = ret.Select(u => { u.Object.FirebaseDbKey = u.Key; return u.Object; }).ToList<Person>(); // get All persons from DB
 
                     AllPersons =   singleObject;
 

@@ -38,8 +38,9 @@ namespace SomeoneLikeMe
         [JsonIgnore]
         public List<string> CurrentErrorTexts { get => _CurrentErrorTexts; set => SetProperty(ref _CurrentErrorTexts, value); }
         /// <summary>
-        /// Adds each missing message once; it never removes a message when the cause is fixed. A
-        /// null country or city list adds nothing, since null?.Count == 0 is false.
+        /// Keeps each message in the list exactly while its cause holds: added once when it arises,
+        /// removed when it is fixed. A null country or city list is no cause, since null?.Count == 0
+        /// is false.
         /// </summary>
         public void ReEvaluateCurrentErrorTexts()
         {
@@ -52,16 +53,28 @@ namespace SomeoneLikeMe
                     CurrentErrorTexts.Add("Invalid Email");
                     RaisePropChanged("CurrentErrorTexts");
                 }
+                else if (string.IsNullOrEmpty(_Email) == false && CurrentErrorTexts.Remove("Invalid Email") == true)
+                {
+                    RaisePropChanged("CurrentErrorTexts");
+                }
 
                 if (SelectedCountries?.Count == 0 && _CurrentErrorTexts.Contains("No Selected Countries") == false)
                 {
                     CurrentErrorTexts.Add("No Selected Countries");
                     RaisePropChanged("CurrentErrorTexts");
                 }
+                else if (SelectedCountries?.Count != 0 && CurrentErrorTexts.Remove("No Selected Countries") == true)
+                {
+                    RaisePropChanged("CurrentErrorTexts");
+                }
 
                 if (SelectedCities?.Count == 0 && _CurrentErrorTexts.Contains("No Selected Cities") == false)
                 {
                     CurrentErrorTexts.Add("No Selected Cities");
+                    RaisePropChanged("CurrentErrorTexts");
+                }
+                else if (SelectedCities?.Count != 0 && CurrentErrorTexts.Remove("No Selected Cities") == true)
+                {
                     RaisePropChanged("CurrentErrorTexts");
                 }
             }
@@ -343,9 +356,9 @@ namespace SomeoneLikeMe
                     // refetch.
                     var task = Task.Factory.StartNew(async () => await FirebaseDBHelper.Instance.UpdateAttribute("Email", _Email ));
                 }
-                else if((this is Me))
+                if((this is Me))
                 {
-                    // Error texts are only re-evaluated outside the post-binding path.
+                    // Error texts are re-evaluated after every change, on the page as at load.
                     ReEvaluateCurrentErrorTexts();
                 }
             }
@@ -360,16 +373,16 @@ namespace SomeoneLikeMe
                     if (value != null && value != _SelectedCountries)
                     {
                         SetProperty(ref _SelectedCountries, value);
-                        ReEvaluateCurrentErrorTexts();
 
                         AllCitiesInSelectedCountries = FirebaseDBHelper.GetAllCitiesInSelectedCountries(_SelectedCountries);
                         // Drops chosen cities that no longer belong to any selected country; the
-                        // list is edited in place, hence the manual notify.
+                        // list is edited in place, hence the manual notify and the save below.
                         var NumItemsRemoved = SelectedCities?.RemoveAll( c => _AllCitiesInSelectedCountries.Contains(c) == false);
                         if (NumItemsRemoved > 0)
                         {
                             RaisePropChanged(nameof(SelectedCities));
                         }
+                        ReEvaluateCurrentErrorTexts();
 
 
                         if (MainPage.IsPostUIBindingContextSet == true && (this is Me) == true)
@@ -379,6 +392,10 @@ namespace SomeoneLikeMe
                                 // Countries bypass the idle batch: saved at once and matches
                                 // refetched immediately.
                                 var task = Task.Factory.StartNew(async () => await FirebaseDBHelper.Instance.UpdateSelectedCountries(_SelectedCountries));
+                                if (NumItemsRemoved > 0)
+                                {
+                                    task = Task.Factory.StartNew(async () => await FirebaseDBHelper.Instance.UpdateSelectedCities(_SelectedCities));
+                                }
 
                                 ((Me)this).FetchAndOrgenizePersonsLikeMe(); 
                             }
@@ -543,6 +560,7 @@ namespace SomeoneLikeMe
     public class PersonFromDB : Person
     {
         public string AddRemoveEditLikeName { get; set; } = "";
+        public string FirebaseDbKey { get; set; }
         public List<object> DbSelectedCountries { get; set; }
         public List<object> DbSelectedCities { get; set; }
         public PersonFromDB()

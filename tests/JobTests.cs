@@ -100,10 +100,18 @@ namespace SomeoneLikeMe.Tests
             string key = MyKey();
 
             await OnMain(() => Find<CollectionView>(page, "collvCountries").SelectedItems.Add("France"));
+            await OnMain(() => Find<CollectionView>(page, "collvCountries").SelectedItems.Add("Germany"));
             Assert.Contains("Paris", me.AllCitiesInSelectedCountries);
             Assert.DoesNotContain("London", me.AllCitiesInSelectedCountries);
             await OnMain(() => Find<CollectionView>(page, "collvCities").SelectedItems.Add("Paris"));
-            await UntilDb("Users/" + key, u => (string)u["SelectedCountries"]?.FirstOrDefault() == "France" && (string)u["SelectedCities"]?.FirstOrDefault() == "Paris");
+            await OnMain(() => Find<CollectionView>(page, "collvCities").SelectedItems.Add("Berlin"));
+            await UntilDb("Users/" + key, u => u["SelectedCountries"]?.Count() == 2 && u["SelectedCities"]?.Count() == 2);
+            await Until(() => me.NumOfMatchingGenderInCountryAndCity == 3);
+
+            // Berlin drops out with Germany
+            await OnMain(() => Find<CollectionView>(page, "collvCountries").SelectedItems.Remove("Germany"));
+            Assert.Equal(new object[] { "Paris" }, me.SelectedCities);
+            await UntilDb("Users/" + key, u => u["SelectedCountries"].Values<string>().SequenceEqual(new[] { "France" }) && u["SelectedCities"].Values<string>().SequenceEqual(new[] { "Paris" }));
             await Until(() => me.NumOfMatchingGenderInCountryAndCity == 2);
 
             await Click(page, "btnClearAllSelectedCountries");
@@ -135,11 +143,10 @@ namespace SomeoneLikeMe.Tests
         [Fact]
         public async Task Email_IsSavedAtOnceWithAWarningWhileNotValid()
         {
-            string key = await NewPhone("{\"BirthYear\":1990}");
+            string key = await NewPhone(LikesParis);
             var page = await StartAppAsync();
-            var me = (Me)page.BindingContext;
-            Assert.Equal(new[] { "Invalid Email", "No Selected Cities", "No Selected Countries" }, me.CurrentErrorTexts.OrderBy(t => t));
-            Assert.Equal(3, Find<StackLayout>(page, "stlCurrentErrorTexts").Children.Count);
+            var errors = Find<StackLayout>(page, "stlCurrentErrorTexts");
+            Assert.Equal(new[] { "Invalid Email" }, errors.Children.Cast<Label>().Select(l => l.Text));
 
             await Type(page, "entryEmail", "not an address");
             Assert.True(Find<Label>(page, "lblEmailWarning").IsVisible);
@@ -147,6 +154,7 @@ namespace SomeoneLikeMe.Tests
 
             await Type(page, "entryEmail", "me@example.com");
             Assert.False(Find<Label>(page, "lblEmailWarning").IsVisible);
+            Assert.Empty(errors.Children);
             await UntilDb("Users/" + key + "/Email", e => (string)e == "me@example.com", seconds: 3);
         }
 

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using MyUserControls;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
 using static SomeoneLikeMe.Tests.TestPhone;
@@ -74,6 +76,18 @@ namespace SomeoneLikeMe.Tests
         }
 
         [Fact]
+        public async Task PersonsLikeMe_LeaveOutMyOwnRecord()
+        {
+            await NewPhone();
+            string key = ((JObject)await Get("Users")).Properties().Single(u => (string)u.Value["Email"] == "me@example.il").Name;
+            File.WriteAllText(Environment.GetEnvironmentVariable("SOMEONELIKEME_PREFERENCES"), "MyFirebaseDBUid=" + key);
+
+            var me = (Me)(await StartAppAsync()).BindingContext;
+
+            Assert.Equal(new[] { "gm@example.il" }, me.MatchingPersonsLikeMe.Select(p => p.Email));
+        }
+
+        [Fact]
         public async Task ClosestPlace_IsFoundByLocalityElseByAdminArea()
         {
             var page = await AnyPageAsync();
@@ -116,7 +130,7 @@ namespace SomeoneLikeMe.Tests
         }
 
         [Fact]
-        public void CurrentErrorTexts_ListAMissingEmailCountriesAndCitiesOnce()
+        public void CurrentErrorTexts_ListAMissingEmailCountriesAndCitiesOnceAndWhileMissing()
         {
             bool bound = MainPage.IsPostUIBindingContextSet;
             MainPage.IsPostUIBindingContextSet = false;
@@ -128,6 +142,16 @@ namespace SomeoneLikeMe.Tests
                 me.ReEvaluateCurrentErrorTexts();
 
                 Assert.Equal(new[] { "Invalid Email", "No Selected Countries", "No Selected Cities" }, me.CurrentErrorTexts);
+
+                me.Email = "me@example.com";
+                me.SelectedCountries = new List<object> { "France" };
+                me.SelectedCities = new List<object> { "Paris" };
+                Assert.Empty(me.CurrentErrorTexts);
+                // Paris drops out with France
+                me.SelectedCountries = new List<object> { "Germany" };
+                Assert.Equal(new[] { "No Selected Cities" }, me.CurrentErrorTexts);
+                me.Email = "";
+                Assert.Equal(new[] { "No Selected Cities", "Invalid Email" }, me.CurrentErrorTexts);
             }
             finally
             {

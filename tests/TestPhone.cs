@@ -40,6 +40,9 @@ namespace SomeoneLikeMe.Tests
                 Person("p1@example.com", 1, "France", "Paris", ("JAZZ", 180), ("ROCK", 12), ("CHESS", 96)),
                 Person("p2@example.com", 1, "France", "Paris", ("JAZZ", 12), ("ROCK", 180)),
                 Person("p3@example.com", 1, "Germany", "Berlin", ("JAZZ", 180)),
+                // two gay men, each of the other's gender: RuleTests starts a phone as the first
+                Person("me@example.il", 3, "Israel", "Haifa", ("SALSA", 100)),
+                Person("gm@example.il", 3, "Israel", "Haifa", ("SALSA", 100)),
             })
                 Http.PostAsync(Server.Url + "Users.json", new StringContent(person, Encoding.UTF8)).Result.EnsureSuccessStatusCode();
             // what the app reads at its start, before any test adds a user
