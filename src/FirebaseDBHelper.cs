@@ -102,7 +102,7 @@ namespace SomeoneLikeMe
                 AllCitiesLines = content.Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 AllCountriesNames = new List<string>(AllCitiesLines.Select(cl => cl.Split(',')[1]).Distinct().OrderBy(co => co).ToList());
 
-                CreateStaticUsefulLists();
+                StaticUsefulListsCreated = CreateStaticUsefulLists();
             }
             catch (Exception e)
             {
@@ -213,6 +213,8 @@ namespace SomeoneLikeMe
                 }
                 catch (Exception OO)
                 {
+                    // not saved: no user to go on with
+                    return null;
                 }
 
                 return NewTCU;
@@ -232,6 +234,8 @@ namespace SomeoneLikeMe
         {
             try
             {
+                // the persons are read at start; a search right after it waits for them
+                await StaticUsefulListsCreated;
                 var PersonsLikeMe1 = AllPersons.Where(person => (person as PersonFromDB)?.FirebaseDbKey != MyFirebaseDBUid).Where(person => person.SelectedCountries?.Any(sc => sc != null
                          && me.SelectedCountries.Any(MyCountry => MyCountry.ToString().ToLower() == sc.ToString().ToLower()
                          )) ?? false).ToList().Where(person => me.SelectedCities.Count > 0 &&
@@ -292,10 +296,10 @@ namespace SomeoneLikeMe
 
                                  if (p.SelectedCountries != null)
                                  {
-                                     if (p.SelectedCountries.Any(sc => sc != null && me.SelectedCountries.Any(MyCountry => MyCountry == sc))
+                                     if (p.SelectedCountries.Any(sc => sc != null && me.SelectedCountries.Any(MyCountry => Equals(MyCountry, sc)))
                                      ) // if the person has the same country
                                      {
-                                         if ((me.SelectedCities.Count > 0 && p.SelectedCities.Any(sc => sc != null && me.SelectedCities.Any(MyCity => MyCity == sc))) ||
+                                         if ((me.SelectedCities.Count > 0 && p.SelectedCities.Any(sc => sc != null && me.SelectedCities.Any(MyCity => Equals(MyCity, sc)))) ||
                                                me.SelectedCities.Count == 0 && p.SelectedCities.Count == 0) // if the person has the same city
                                          {
                                              if ((me.Gender == Genders.StraightF && p.Gender == Genders.StraightM) ||
@@ -347,6 +351,7 @@ namespace SomeoneLikeMe
         #endregion
 
         public static string[] AllCitiesLines; // set in the static constructor
+        static Task StaticUsefulListsCreated; // set in the static constructor
 
 
 
@@ -388,11 +393,11 @@ namespace SomeoneLikeMe
 
                     AllPersons =   singleObject;
 
-                    var maxSelPers = AllPersons.OrderBy(p => p.SelectedCountries.Count).Last();
+                    var maxSelPers = AllPersons.OrderBy(p => p.SelectedCountries.Count).LastOrDefault();
 
                     var retAllUsersSelCountriesOver0 = AllPersons.Where(p => p.SelectedCountries.Count > 0).ToList(); // get all users that their countries selected count>0
 
-                    AllSelCountriesNamesDistinct = retAllUsersSelCountriesOver0.SelectMany(p => p.SelectedCountries).Distinct().ToList();
+                    AllSelCountriesNamesDistinct = retAllUsersSelCountriesOver0.SelectMany(p => p.SelectedCountries).Where(cn => cn != null).Distinct().ToList();
 
                     dictNumOfEachGenderInCountry = AllSelCountriesNamesDistinct.Select(cn =>
                     {
@@ -451,7 +456,7 @@ namespace SomeoneLikeMe
                 {
                     var retAllUsersSelCitiesOver0 = AllPersons.Where(p => p.SelectedCities.Count > 0).ToList(); // get all users that their cities selected count>0
 
-                    AllSelCitiesNamesDistinct = retAllUsersSelCitiesOver0.SelectMany(p => p.SelectedCities).Distinct().ToList();
+                    AllSelCitiesNamesDistinct = retAllUsersSelCitiesOver0.SelectMany(p => p.SelectedCities).Where(cn => cn != null).Distinct().ToList();
 
                     NumOfEachGenderInCity = AllSelCitiesNamesDistinct.Select(cn =>
                     {

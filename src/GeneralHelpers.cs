@@ -95,9 +95,8 @@ namespace SomeoneLikeMe
             {
                 return "-1";
             }
-            // The unboxing cast requires every value to be a boxed double; an int passes the -1
-            // check above but fails here.
-            return values.Sum(v => (double)v);
+            // Converted, not unboxed, so an int adds up as a double does.
+            return values.Sum(v => System.Convert.ToDouble(v));
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -105,9 +107,9 @@ namespace SomeoneLikeMe
 
 
         /// <summary>
-        /// Evaluates to (1 + 1) / 2 = 1.0 as the starting interest.
+        /// Evaluates to (0.3 + 1) / 2 = 0.65 as the starting interest, half way between the two.
         /// </summary>
-        private double _Interest = (MaximumLikeInterest + MaximumLikeInterest) / 2d;
+        private double _Interest = (MinimumLikeInterest + MaximumLikeInterest) / 2d;
 
         public double Interest
         {
@@ -309,22 +311,21 @@ namespace SomeoneLikeMe
             // runs on a thread-pool thread, not the UI thread.
             tmrUserIdle = new Timer((s) =>
             {
-                // Any exception while draining stops the loop and skips the disable call, leaving
-                // the remaining Likes in the queue until the next edit re-arms the timer.
+                // Any exception while draining stops the loop, leaving the remaining Likes in the
+                // queue until the next edit re-arms the timer.
                 try
                 {
+                    // Disables the timer until the next edit re-arms it, so it never fires again
+                    // on an empty queue; an edit queued while draining re-arms it after this.
+                    tmrUserIdle.Change(-1, -1);
+
                     // Drains every queued Like in one pass, so a burst of edits across several
                     // likes becomes one write per like rather than one per keystroke.
-                    while (qInstances2Update.Count > 0)
+                    while (qInstances2Update.TryDequeue(out Like l))
                     {
-                        Like l = qInstances2Update.Dequeue();
                         // Fire and forget telling the firebase
                         Task.Factory.StartNew(async () => { await FirebaseDBHelper.Instance.UpdateLike(l.FirebaseDbKey, l); });
                     }
-
-                    // Disables the timer until the next edit re-arms it, so it never fires again
-                    // on an empty queue.
-                    tmrUserIdle.Change(-1, -1);
                 }
                 catch (Exception exx)
                 {
@@ -361,11 +362,12 @@ namespace SomeoneLikeMe
         }
 
         /// <summary>
-        /// Static, so pending writes are shared across all instances. A Like appears at most once
+        /// Static, so pending writes are shared across all instances; concurrent, as the setters
+        /// run on the main thread and the timer drains it on another. A Like appears at most once
         /// because every setter checks Contains before Enqueue, and the writer sends the object's
         /// current state, not a snapshot from enqueue time.
         /// </summary>
-        private static Queue<Like> qInstances2Update = new Queue<Like>();
+        private static ConcurrentQueue<Like> qInstances2Update = new ConcurrentQueue<Like>();
 
         #endregion Ctor
 

@@ -130,18 +130,23 @@ namespace SomeoneLikeMe
                         // Disarm first so the flush runs once per burst rather than repeating.
                         tmrUserIdle.Change(Timeout.Infinite, Timeout.Infinite);
 
-                        foreach (var Property in ChangedProperties)
+                        // Locked, as the edits on the main thread add to it, so none is lost.
+                        lock (ChangedProperties)
                         {
-                            // Each update is started without waiting, so writes run concurrently
-                            // and in no fixed order, and their failures do not reach this catch.
-                            Task.Factory.StartNew(async () => await FirebaseDBHelper.Instance.UpdateAttribute(Property.Key, Property.Value));
+                            foreach (var Property in ChangedProperties)
+                            {
+                                // Each update is started without waiting, so writes run concurrently
+                                // and in no fixed order, and their failures do not reach this catch.
+                                Task.Factory.StartNew(async () => await FirebaseDBHelper.Instance.UpdateAttribute(Property.Key, Property.Value));
+                            }
+                            ChangedProperties.Clear();
                         }
-                        ChangedProperties.Clear();
 
 
                         if (IsEmailChangedOnly == false)
                         {
-                            (this as Me)?.FetchAndOrgenizePersonsLikeMe();
+                            // The fetch sets what the page shows, so it runs on the main thread.
+                            Device.BeginInvokeOnMainThread(() => (this as Me)?.FetchAndOrgenizePersonsLikeMe());
                         }
                     }
                     catch (Exception )
@@ -157,13 +162,16 @@ namespace SomeoneLikeMe
                 // Rearming on every call pushes the flush back; e.g. edits at 0 s and 3 s flush at
                 // about 8 s.
                 tmrUserIdle.Change(UserIdleMilSec, Timeout.Infinite);
-                if (ChangedProperties.ContainsKey(AttributeName) == true)
+                lock (ChangedProperties)
                 {
-                    ChangedProperties[AttributeName] = AttributeValue;
-                }
-                else
-                {
-                    ChangedProperties.Add(AttributeName, AttributeValue);
+                    if (ChangedProperties.ContainsKey(AttributeName) == true)
+                    {
+                        ChangedProperties[AttributeName] = AttributeValue;
+                    }
+                    else
+                    {
+                        ChangedProperties.Add(AttributeName, AttributeValue);
+                    }
                 }
             }
             catch (Exception)

@@ -17,7 +17,7 @@ namespace SomeoneLikeMe
                 // An empty or missing list yields a new empty list, so the target never receives
                 // null.
                 if (value == null || (value as List<string>).Count == 0)
-                    return new List<string>();
+                    return new List<object>();
 
                 return new List<object>((IEnumerable<object>)value);
             }
@@ -26,7 +26,7 @@ namespace SomeoneLikeMe
         }
 
         /// <summary>
-        /// Maps each object back through ToString, giving a lazy sequence rather than a list.
+        /// Maps each object back through ToString into a list of strings.
         /// </summary>
         public object ConvertBack(object value,  Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -35,7 +35,7 @@ namespace SomeoneLikeMe
                 if (value == null)
                     return null;
 
-                return (value as List<object>).Select(o => o.ToString());
+                return (value as List<object>).Select(o => o.ToString()).ToList();
             }
             catch (Exception) { }
             return null;

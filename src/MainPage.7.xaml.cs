@@ -11,8 +11,8 @@ namespace SomeoneLikeMe
     public partial class MainPage : ContentPage
     {
         /// <summary>
-        /// Each tag is a fixed-height rounded chip; the 20 height with 3 padding leaves little
-        /// room, so a larger font would be clipped.
+        /// Each tag is a fixed-height rounded chip; the 20 height with 3 padding leaves 14 for the
+        /// text, so the font is small enough to fit it.
         /// </summary>
         private DataTemplate CreateTagTemplate()
         {
@@ -20,7 +20,7 @@ namespace SomeoneLikeMe
             {
                 var label = new Label
                 {
-                    FontSize = 16,
+                    FontSize = 10,
                     TextColor = Color.Green,
                     BackgroundColor = Color.Pink
                 };

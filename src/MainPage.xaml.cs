@@ -59,8 +59,8 @@ namespace SomeoneLikeMe
                 MainPage.IsPostUIBindingContextSet = false;
 
                 grdME.RaiseChild(grdMyAttributes);
-                // The outer task is never awaited. Every exception inside ends in the empty
-                // catches below, so a failed load leaves the page dimmed with no message.
+                // The outer task is never awaited. A failed load is told to the user and leaves
+                // the page dimmed; any other exception inside ends in the empty catches below.
                 Task.Factory.StartNew(async () =>
                 {
                     try
@@ -91,7 +91,10 @@ namespace SomeoneLikeMe
                             }
                             catch (Exception e)
                             {
-
+                                // No profile could be loaded: say so, and start no further.
+                                actindMe.IsRunning = false;
+                                await DisplayAlert("Someone Like Me", "Your profile could not be loaded. Check the connection and start the app again.", "OK");
+                                return;
                             }
 
                             MvmME.PropertyChanged += (s, e) =>
@@ -117,9 +120,8 @@ namespace SomeoneLikeMe
                                 MvmME.IsPLMUIPartIsBusy = true;
                             });
 
-                            // This is set off the main thread, unlike the surrounding UI changes,
-                            // which are marshalled.
-                            this.InputTransparent = false;
+                            // Marshalled to the main thread, like the surrounding UI changes.
+                            await Device.InvokeOnMainThreadAsync(() => this.InputTransparent = false);
 
                             await Device.InvokeOnMainThreadAsync(async () =>
                             {
@@ -176,7 +178,7 @@ namespace SomeoneLikeMe
                             // Matching waits one second after the location lookup, whether or not
                             // a location was found.
                             await Task.Delay(1000);
-                            await MvmME.FetchAndOrgenizePersonsLikeMe();
+                            await Device.InvokeOnMainThreadAsync(() => MvmME.FetchAndOrgenizePersonsLikeMe());
                             await Device.InvokeOnMainThreadAsync(DelayedOneOffInitAsync);
                         }
                     }
@@ -597,17 +599,18 @@ namespace SomeoneLikeMe
                     {
                         TouchTrackingStartLocation = args.Location;
                         // This finds the cell under the touch, using the 4-children-per-row
-                        // layout. If the touch is not on a cell, the press is ignored.
+                        // layout. If the touch is not on a cell, the press is ignored and ends the
+                        // drag of an earlier press.
                         grdPressedLocation = grdMyTagsCloudInFrame.GetColumnLayout(TouchTrackingStartLocation.X, TouchTrackingStartLocation.Y, NumOfChiledsPerRow);
 
-                        if (grdPressedLocation == null) { return; }
+                        if (grdPressedLocation == null) { TouchTrackingStartLabel = null; return; }
 
                         var like = grdPressedLocation.BindingContext as Like;
                         TouchTrackingStartLabel = grdPressedLocation.Children[0] as Label;
                         TouchPressedLocation = args.Location;
-                        // The label's position at press time is the base that later drag offsets
-                        // are added to.
-                        TouchTrackingStartLabelTranslateXY = new Point(TouchTrackingStartLabel.X, TouchTrackingStartLabel.Y);
+                        // The label's translation at press time is the base that later drag
+                        // offsets are added to.
+                        TouchTrackingStartLabelTranslateXY = new Point(TouchTrackingStartLabel.TranslationX, TouchTrackingStartLabel.TranslationY);
 
                         if(MvmME != null)
                         {
@@ -675,9 +678,9 @@ namespace SomeoneLikeMe
                         });
                     }
 
-                    // The new translation is the label's start position plus how far the finger
-                    // moved. For example, a start of (10,20), a press at (100,100) and a current
-                    // point of (130,90) give (40,10).
+                    // The new translation is the label's start translation plus how far the
+                    // finger moved. For example, a start of (10,20), a press at (100,100) and a
+                    // current point of (130,90) give (40,10).
                     TouchPressedLocation =
                         new Point(
                         TouchTrackingStartLabelTranslateXY.X + (args.Location.X - TouchTrackingStartLocation.X),

@@ -214,7 +214,8 @@ namespace SomeoneLikeMe
 
                 UpdateSelectedLikeNameCommand = new Command(async (param) =>
                 {
-                    SelectedLike.Name = AddRemoveEditLikeName;
+                    if (SelectedLike != null)
+                        SelectedLike.Name = AddRemoveEditLikeName;
                 });
 
                 DeleteSelectedLikeTagCommand = new Command(async (param) =>
@@ -416,13 +417,14 @@ namespace SomeoneLikeMe
                 // local storage.
                 Dictionary<string, Like> likes = new Dictionary<string, Like>(Likes); // remove the the selected like object from the collection
                 likes.Remove(SelectedLike.FirebaseDbKey);
-                // Unsubscribe so the removed like no longer triggers re-ranking.
-                SelectedLike.LikeRatingEffectingParameterChanged -= OnLikeRatingEffectingParameterChanged;
 
 
                 // The local copy is already changed before the cloud delete; if that call throws,
                 // the catch below runs and Likes is never reassigned.
                 await FirebaseDBHelper.Instance.DeleteLike(SelectedLike.FirebaseDbKey); // delete it from the cloud
+                // Unsubscribe, once it is gone from the cloud, so the removed like no longer
+                // triggers re-ranking.
+                SelectedLike.LikeRatingEffectingParameterChanged -= OnLikeRatingEffectingParameterChanged;
 
 
                 // need to reset the list of likes
@@ -453,18 +455,20 @@ namespace SomeoneLikeMe
         {
             try
             {
-                // Busy flag marks the match area as loading; an exception is caught below before
-                // the flag is cleared, so it then stays true.
+                // Busy flag marks the match area as loading until the fetch ends.
                 IsPLMUIPartIsBusy = true;
                 await Task.Delay(1000);
                 // Clear the list first so the UI does not show old matches while the new country
                 // and city results are loaded.
                 this.MatchingPersonsLikeMe = new List<Person>(); //reset the list with the new country and city of the UI selected values
                 // Unwrap waits for the inner async lambda; without it the await ends as soon as
-                // the fetch starts and the count below would read the empty list.
+                // the fetch starts and the count below would read the empty list. The list is set
+                // on the main thread, which the page's views bound to it need; a failed fetch gives
+                // an empty list.
                 await Task.Factory.StartNew(async () => 
                 {
-                    this.MatchingPersonsLikeMe = await FirebaseDBHelper.Instance.GetPersonsLikeMe2(this); //fetch a new list
+                    var persons = await FirebaseDBHelper.Instance.GetPersonsLikeMe2(this) ?? new List<Person>(); //fetch a new list
+                    await Device.InvokeOnMainThreadAsync(() => this.MatchingPersonsLikeMe = persons);
                     }).Unwrap();
                 // The count is taken before re-ranking; sorting does not change the number of
                 // matches.

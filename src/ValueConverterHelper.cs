@@ -359,9 +359,8 @@ namespace SomeoneLikeMe
 			{
 				if (value == null)
 					return (null);
-				// Converts each item back to text with ToString; the result is a lazy sequence,
-				// not a list.
-				return (((List<object>)value).Select(o=>o.ToString()));
+				// Converts each item back to text with ToString, into a list of strings.
+				return (((List<object>)value).Select(o=>o.ToString()).ToList());
 			}
 			catch (Exception e)
 			{

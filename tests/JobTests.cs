@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using FirebaseServer;
 using MyUserControls;
 using Newtonsoft.Json.Linq;
 using TouchTracking;
@@ -51,6 +52,27 @@ namespace SomeoneLikeMe.Tests
             Assert.Equal(key, MyKey());
             Assert.True(me.Likes["-k1"].IsMyLike);
             Assert.Equal("-k1", me.Likes["-k1"].FirebaseDbKey);
+
+            // the database can't be reached: the start says so, stays disabled and keeps my key
+            var users = await Get("Users");
+            int port = new Uri(Server.Url).Port;
+            Server.Dispose();
+            var alerts = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(alerts);
+            try
+            {
+                var offline = (MainPage)Host.Phone.Start().MainPage;
+                await Until(() => alerts.ToString().Contains("Your profile could not be loaded"));
+                Assert.False(Find<Grid>(offline, "gridMain").IsEnabled);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Server = new RealtimeDatabaseServer(port);
+                await Put("Users", users.ToString());
+            }
+            Assert.Equal(key, MyKey());
         }
 
         [Fact]
@@ -119,6 +141,20 @@ namespace SomeoneLikeMe.Tests
             Assert.Empty(me.SelectedCities);
             await UntilDb("Users/" + key, u => !u["SelectedCountries"].Any() && !u["SelectedCities"].Any());
             await Until(() => me.NumOfMatchingGenderInCountryAndCity == 0);
+
+            // the persons could not be read at start: the fetch ends with no matches
+            var readAtStart = FirebaseDBHelper.AllPersons;
+            FirebaseDBHelper.AllPersons = null;
+            try
+            {
+                await OnMain(() => Find<CollectionView>(page, "collvCountries").SelectedItems.Add("France"));
+                await Until(() => !me.IsPLMUIPartIsBusy);
+                Assert.Empty(me.MatchingPersonsLikeMe);
+            }
+            finally
+            {
+                FirebaseDBHelper.AllPersons = readAtStart;
+            }
         }
 
         [Fact]
@@ -128,6 +164,7 @@ namespace SomeoneLikeMe.Tests
             var page = await StartAppAsync();
             var me = (Me)page.BindingContext;
             string key = MyKey();
+            var offMain = OffMainThread(me);
 
             await Click(page, "btnGender1");
             await Click(page, "btnDiet2");
@@ -138,6 +175,10 @@ namespace SomeoneLikeMe.Tests
             Assert.Equal((27, 35), (me.BmiMin, me.BmiMax));
             Assert.Equal(0, (int)(await Get("Users/" + key))["Gender"]);
             await UntilDb("Users/" + key, u => (int)u["Gender"] == 1 && (int)u["Diet"] == 2 && (int)u["Height"] == 161 && (int)u["BmiMax"] == 35);
+            // then the matches are fetched again, on the main thread
+            await Until(() => me.IsPLMUIPartIsBusy);
+            await Until(() => !me.IsPLMUIPartIsBusy);
+            Assert.Empty(offMain);
         }
 
         [Fact]
@@ -165,6 +206,7 @@ namespace SomeoneLikeMe.Tests
             var page = await StartAppAsync();
             var me = (Me)page.BindingContext;
             string likes = "Users/" + MyKey() + "/Likes";
+            var offMain = OffMainThread(me);
 
             await Type(page, "entryAddRemoveEdit", "jazz");
             Assert.Equal("JAZZ", Find<Entry>(page, "entryAddRemoveEdit").Text);
@@ -194,6 +236,8 @@ namespace SomeoneLikeMe.Tests
 
             await UntilDb(likes, l => l.Values().Select(v => (string)v["Name"]).SequenceEqual(new[] { "ROCK" }));
             await Until(() => me.Likes.Values.Select(l => l.Name).SequenceEqual(new[] { "ROCK" }));
+            await Until(() => !me.IsPLMUIPartIsBusy);
+            Assert.Empty(offMain);
         }
 
         [Fact]
@@ -259,6 +303,12 @@ namespace SomeoneLikeMe.Tests
             Assert.Equal("grdPLMAttr", panes.Children.Last().StyleId);
             await OnMain(() => ((IButtonController)enlarged.FindByName<Grid>("grdPLMLikes").Children.OfType<Button>().Single()).SendClicked());
             Assert.Equal("grdPLMLikes", panes.Children.Last().StyleId);
+            // its places fit their chips
+            await OnMain(() =>
+            {
+                var chip = enlarged.FindByName<Grid>("grdMatchsAttrControls").Descendants().OfType<Frame>().First(f => (f.Content as Label)?.Text == "France");
+                Assert.True(chip.Content.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Height <= chip.HeightRequest - chip.Padding.VerticalThickness);
+            });
 
             // the persons are shared by every start of the app: star and unstar
             bool starred = me.MatchingPersonsLikeMe[1].IsSearchMatchSelected;

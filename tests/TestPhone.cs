@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -43,6 +45,8 @@ namespace SomeoneLikeMe.Tests
                 // two gay men, each of the other's gender: RuleTests starts a phone as the first
                 Person("me@example.il", 3, "Israel", "Haifa", ("SALSA", 100)),
                 Person("gm@example.il", 3, "Israel", "Haifa", ("SALSA", 100)),
+                // a country and a city kept as null: the others are still counted
+                "{\"Gender\":1,\"SelectedCountries\":[null,\"United States\"],\"SelectedCities\":[null,\"Boston\"]}",
             })
                 Http.PostAsync(Server.Url + "Users.json", new StringContent(person, Encoding.UTF8)).Result.EnsureSuccessStatusCode();
             // what the app reads at its start, before any test adds a user
@@ -118,6 +122,17 @@ namespace SomeoneLikeMe.Tests
         public static string MyKey() => File.ReadAllLines(Environment.GetEnvironmentVariable("SOMEONELIKEME_PREFERENCES")).Single().Split('=')[1];
 
         public static Task OnMain(Action action) => Device.InvokeOnMainThreadAsync(action);
+
+        /// <summary>
+        /// The properties the model notifies of off the main thread, where the views bound to them
+        /// can't be changed.
+        /// </summary>
+        public static List<string> OffMainThread(INotifyPropertyChanged model)
+        {
+            var names = new List<string>();
+            model.PropertyChanged += (s, e) => { if (Device.IsInvokeRequired) lock (names) names.Add(e.PropertyName); };
+            return names;
+        }
 
         /// <summary>
         /// Waits, on the main thread, until the condition holds; fails after the time limit.

@@ -2,7 +2,8 @@
 // statics and loads new App() into the Xamarin.Forms renderers). No renderer runs on this
 // machine, so this gives Xamarin.Forms the platform services it needs: a main thread, a ticker for
 // animations, timers, named sizes, a size for each view, a phone's screen (Device.Info) and the
-// system resources. It lays MainPage out at the screen size and sends Appearing; nothing is drawn.
+// system resources. It lays MainPage out at the screen size and sends Appearing; nothing is drawn,
+// and an alert is written to standard output and accepted.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -66,6 +67,12 @@ namespace Host
                 page.Layout(new Rectangle(0, 0, WidthXf, HeightXf));
                 // as a renderer does: lay the page out again when its content asks for more room
                 page.MeasureInvalidated += (s, e) => Device.BeginInvokeOnMainThread(page.ForceLayout);
+                // as the platform does: show the page's alerts; here they are written out and accepted
+                MessagingCenter.Subscribe<Page, AlertArguments>(page, Page.AlertSignalName, (s, alert) =>
+                {
+                    Console.WriteLine($"Alert: {alert.Title}: {alert.Message} [{alert.Accept ?? alert.Cancel}]");
+                    alert.SetResult(true);
+                }, page);
                 ((IPageController)page).SendAppearing();
                 return app;
             }).Result;
