@@ -56,7 +56,7 @@ namespace SomeoneLikeMe
             return frame;
         }
 
-        private sealed partial class cf
+        private sealed partial class CityRowTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -88,7 +88,7 @@ namespace SomeoneLikeMe
                 return grid;
             }
         }
-        private sealed class cg
+        private sealed class CountryBadgeTemplate
         {
             internal object[] parentValues;
             internal MainPage root;
@@ -99,7 +99,7 @@ namespace SomeoneLikeMe
                 return CreateCountBadge(parentValues);
             }
         }
-        private sealed class ch
+        private sealed class CityBadgeTemplate
         {
             internal object[] parentValues;
             internal MainPage root;
@@ -108,7 +108,7 @@ namespace SomeoneLikeMe
                 return CreateCountBadge(parentValues);
             }
         }
-        private sealed partial class ca
+        private sealed partial class TagLabelTemplate
         {
             internal object[] parentValues;
             internal MainPage root;

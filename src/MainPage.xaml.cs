@@ -203,7 +203,7 @@ namespace SomeoneLikeMe
         void SetCodeBuiltTemplates()
         {
             var parentValues = new object[] { this };
-            Resources.Add("TagDataTemplate", new DataTemplate(new ca { parentValues = parentValues, root = this }.LoadDataTemplate));
+            Resources.Add("TagDataTemplate", new DataTemplate(new TagLabelTemplate { parentValues = parentValues, root = this }.LoadDataTemplate));
             Resources.Add("TagsCloudInFrameDataTemplate", CreateLikeTagsTemplate());
             Resources.Add("HorizontalScrolledItemTemplate", CreateTagTemplate());
 
@@ -211,8 +211,8 @@ namespace SomeoneLikeMe
             BindableLayout.SetItemTemplate(abslSearcherMTCUs, new DataTemplate(LoadDataTemplate));
             BindableLayout.SetItemTemplate(grdEnlargedMatchedPersonBoard, new DataTemplate(LoadDataTemplate));
             collvCountries.ItemTemplate = CreateCountryTemplate();
-            collvCities.ItemTemplate = new DataTemplate(new cf().LoadDataTemplate);
-            BindableLayout.SetItemTemplate(stlSelectedCountries, new DataTemplate(new cg { parentValues = parentValues, root = this }.LoadDataTemplate));
+            collvCities.ItemTemplate = new DataTemplate(new CityRowTemplate().LoadDataTemplate);
+            BindableLayout.SetItemTemplate(stlSelectedCountries, new DataTemplate(new CountryBadgeTemplate { parentValues = parentValues, root = this }.LoadDataTemplate));
             BindableLayout.SetItemTemplate(stlSelectedCities, CreateFirstUserCountTemplate());
         }
 

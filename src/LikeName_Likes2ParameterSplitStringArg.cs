@@ -5,10 +5,7 @@ using Xamarin.Forms;
 
 namespace SomeoneLikeMe
 {
-    /// <summary>
-    /// Single view container data template content view selector GROUP ID in images group list
-    /// </summary>
-    class DTMC1 : IMultiValueConverter
+    class LikeName_Likes2ParameterSplitStringArg : IMultiValueConverter
     {
         /// <summary>
         /// Picks the first '|' parameter text when the like name is in the bound collection,

@@ -5,7 +5,7 @@ namespace SomeoneLikeMe
 {
 	public partial class MainPage : ContentPage
 	{
-		private sealed partial class ca {
+		private sealed partial class TagLabelTemplate {
 			internal object LoadDataTemplate ()
 			{
 				CustomLabel label = new CustomLabel ();
