@@ -389,9 +389,7 @@ namespace SomeoneLikeMe
                 {
                     var ret = await firebase.Child("Users").OnceAsync<PersonFromDB>();
 
-                    var singleObject = ret.Select(u => { u.Object.FirebaseDbKey = u.Key; return u.Object; }).ToList<Person>(); // get All persons from DB
-
-                    AllPersons =   singleObject;
+                    AllPersons = ret.Select(u => { u.Object.FirebaseDbKey = u.Key; return u.Object; }).ToList<Person>(); // get All persons from DB
 
                     var maxSelPers = AllPersons.OrderBy(p => p.SelectedCountries.Count).LastOrDefault();
 

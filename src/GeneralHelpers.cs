@@ -122,7 +122,7 @@ namespace SomeoneLikeMe
             }
             int cm = (int)values[0];
 
-            double bmi = Math.Round((int)values[1] / Math.Pow((double)cm / (double)100, 2), 1);
+            double bmi = Math.Round((int)values[1] / Math.Pow(cm / 100d, 2), 1);
             return bmi.ToString() + " (" + new Bmi2MeaningText().Convert(bmi, targetType, parameter, culture).ToString() + ")";
         }
 

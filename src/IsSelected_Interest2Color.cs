@@ -34,7 +34,7 @@ namespace SomeoneLikeMe
             {
                 // Grey darkens as interest rises: 0.25 gives 191 = "BF", so the colour is
                 // #ffBFBFBF; 1 gives black.
-                var colorNumber = ((int)(((double)(1 - Interest)) * 255)).ToString("X2");
+                var colorNumber = ((int)((1 - Interest) * 255)).ToString("X2");
                 returnColor = Color.FromHex("#ff" + colorNumber + colorNumber + colorNumber);
             }
             return returnColor;

@@ -15,8 +15,8 @@ namespace SomeoneLikeMe
             {  
                 // Bounds do not include the translation, so each label's rectangle is shifted by
                 // its TranslationX/Y before the hit test.
-                Label tag = grdTagsLabels.Children?.FirstOrDefault(lbl => (lbl as VisualElement).Bounds
-                    .Offset((lbl as VisualElement).TranslationX, (lbl as VisualElement).TranslationY).Contains(p)) as Label;
+                Label tag = grdTagsLabels.Children?.FirstOrDefault(lbl => lbl.Bounds
+                    .Offset(lbl.TranslationX, lbl.TranslationY).Contains(p)) as Label;
 
                 return tag;
             }
@@ -37,19 +37,19 @@ namespace SomeoneLikeMe
                 Rectangle boundOfTagsCloundGrid = (tag.Parent as View).Bounds;
                 // Offset by the current translation so the check uses where the tag is actually
                 // drawn.
-                Rectangle tagArea = (tag as View).Bounds.Offset((tag as VisualElement).TranslationX, (tag as VisualElement).TranslationY);
+                Rectangle tagArea = tag.Bounds.Offset(tag.TranslationX, tag.TranslationY);
 
                 // Only one side is corrected per axis. If a tag is wider than the cloud, it is
                 // aligned to the right edge.
                 if (tagArea.Right > boundOfTagsCloundGrid.Right)
-                    (tag as VisualElement).TranslationX -= tagArea.Right - boundOfTagsCloundGrid.Right;
+                    tag.TranslationX -= tagArea.Right - boundOfTagsCloundGrid.Right;
                 else if (tagArea.Left < boundOfTagsCloundGrid.Left)
-                    (tag as VisualElement).TranslationX += boundOfTagsCloundGrid.Left - tagArea.Left;
+                    tag.TranslationX += boundOfTagsCloundGrid.Left - tagArea.Left;
 
                 if (tagArea.Bottom > boundOfTagsCloundGrid.Bottom)
-                    (tag as VisualElement).TranslationY -= tagArea.Bottom - boundOfTagsCloundGrid.Bottom;
+                    tag.TranslationY -= tagArea.Bottom - boundOfTagsCloundGrid.Bottom;
                 else if (tagArea.Top < boundOfTagsCloundGrid.Top)
-                    (tag as VisualElement).TranslationY += boundOfTagsCloundGrid.Top - tagArea.Top;
+                    tag.TranslationY += boundOfTagsCloundGrid.Top - tagArea.Top;
             }
             catch (Exception ) { }
         }

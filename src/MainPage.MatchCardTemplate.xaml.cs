@@ -80,7 +80,7 @@ namespace SomeoneLikeMe
                             new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent },
                             new Setter { Property = View.MarginProperty, Value = new Thickness(0) },
                             new Setter { Property = Shape.StrokeThicknessProperty, Value = 4d },
-                            new Setter { Property = Shape.FillProperty, Value = new BrushTypeConverter().ConvertFromInvariantString("white") },
+                            new Setter { Property = Shape.FillProperty, Value = new SolidColorBrush(Color.White) },
                             new Setter { Property = Grid.RowProperty, Value = 0 },
                             new Setter { Property = Grid.RowSpanProperty, Value = 2 }
                         }
@@ -140,7 +140,7 @@ namespace SomeoneLikeMe
             var pthPLMAttr = new Path
             {
                 StyleId = "pthPLMAttr",
-                Stroke = (Brush)new BrushTypeConverter().ConvertFromInvariantString("#90ff0000"),
+                Stroke = new SolidColorBrush(Color.FromHex("#90ff0000")),
 
                 ScaleX = -1,
             };
@@ -205,7 +205,7 @@ namespace SomeoneLikeMe
                     {
                         // The translation is resolved once here, when the card is built. Only this
                         // caption is translated, and the other captions are literal text.
-                        Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Email:" }).ProvideValue(null),
+                        Text = (string)new TranslateExtension { Text = "Email:" }.ProvideValue(null),
                         FontAttributes = FontAttributes.Bold
                     },
                     BindingProp(new Label(), Label.TextProperty, new Binding("Email")),
@@ -575,7 +575,7 @@ namespace SomeoneLikeMe
             var pthPLMLikes = new Path
             {
                 StyleId = "pthPLMLikes",
-                Stroke = (Brush)new BrushTypeConverter().ConvertFromInvariantString("#900000ff"),
+                Stroke = new SolidColorBrush(Color.FromHex("#900000ff")),
 
                 ScaleX = 1,
             };

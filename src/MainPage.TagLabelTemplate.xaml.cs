@@ -10,85 +10,72 @@ namespace SomeoneLikeMe
 			{
 				CustomLabel label = new CustomLabel ();
 				label.Margin = new Thickness (0);
-				// These values are parsed from invariant strings, the same way XAML attribute text
-				// is converted.
-				label.FontAttributes = (FontAttributes) new FontAttributesConverter ().ConvertFromInvariantString ("Bold");
+				label.FontAttributes = FontAttributes.Bold;
 				label.VerticalOptions = LayoutOptions.Center;
 				label.HorizontalOptions = LayoutOptions.Center;
-				label.VerticalTextAlignment = (TextAlignment) new TextAlignmentConverter ().ConvertFromInvariantString ("Center");
+				label.VerticalTextAlignment = TextAlignment.Center;
 				label.CharacterSpacing = 0;
 
-				var bindingBase2 = (new Binding () { Path = "Name" });
-				label.SetBinding (Label.TextProperty, bindingBase2);
+				label.SetBinding (Label.TextProperty, new Binding () { Path = "Name" });
 
-				var bindingBase5 = (new Binding () {
+				label.SetBinding (CustomLabel.LineSpacingProperty, new Binding () {
 					Mode = BindingMode.TwoWay,
 					Path = "TagLinesSpacing"
 				});
-				label.SetBinding (CustomLabel.LineSpacingProperty, bindingBase5);
 
 				// One TagLinebreakAndTextAlignment value drives three properties: line break mode,
 				// max lines and horizontal alignment, each through its own converter.
-				var bindingBase = (new Binding () {
+				label.SetBinding (Label.LineBreakModeProperty, new Binding () {
 					Path = "TagLinebreakAndTextAlignment",
 					Converter = (IValueConverter) FindResource ("TagLinebreakAndTextAlignment2LineBreakMode")
 				});
-				label.SetBinding (Label.LineBreakModeProperty, bindingBase);
 
-				var bindingBase3 = (new Binding () {
+				label.SetBinding (Label.MaxLinesProperty, new Binding () {
 					Path = "TagLinebreakAndTextAlignment",
 					Converter = (IValueConverter) FindResource ("TagLinebreakAndTextAlignment2LabelMaxLines")
 				});
-				label.SetBinding (Label.MaxLinesProperty, bindingBase3);
 
-				var bindingBase4 = (new Binding () {
+				label.SetBinding (Label.HorizontalTextAlignmentProperty, new Binding () {
 					Path = "TagLinebreakAndTextAlignment",
 					Converter = (IValueConverter) FindResource ("TagLinebreakAndTextAlignment2HorizontalTextAlignment")
 				});
-				label.SetBinding (Label.HorizontalTextAlignmentProperty, bindingBase4);
 
-				var bindingBase7 = (new Binding () {
-					Path = "TagWidth",
-					Mode = BindingMode.OneWayToSource
-				});
 				// OneWayToSource only writes the laid-out width back into TagWidth and never reads
 				// it. The requested width comes separately from TagBreakWidth, so the measured
 				// width and the requested width can differ.
-				label.SetBinding (VisualElement.WidthProperty, bindingBase7);
+				label.SetBinding (VisualElement.WidthProperty, new Binding () {
+					Path = "TagWidth",
+					Mode = BindingMode.OneWayToSource
+				});
 
-				var bindingBase8 = (new Binding () {
+				label.SetBinding (VisualElement.WidthRequestProperty, new Binding () {
 					Path = "TagBreakWidth",
 					Mode = BindingMode.OneWay
 				});
-				label.SetBinding (VisualElement.WidthRequestProperty, bindingBase8);
 
-				var bindingBase9 = (new Binding () {
+				// This binds to the label itself, so the padding follows the label's own FontSize.
+				// When the Power binding below changes the size, the padding is recomputed too.
+				label.SetBinding (Label.PaddingProperty, new Binding () {
 					Source = RelativeBindingSource.Self,
 					Path = "FontSize",
 					Converter = (IValueConverter) FindResource ("LabelFontSize2MinVerticalPadding")
 				});
-				// This binds to the label itself, so the padding follows the label's own FontSize.
-				// When the Power binding below changes the size, the padding is recomputed too.
-				label.SetBinding (Label.PaddingProperty, bindingBase9);
 
-				var bindingBase10 = (new Binding () {
+				// The same OffsetFromCenterXY text feeds both offsets. The parameter picks the
+				// comma-separated part: "0" gives X here and "1" gives Y below.
+				label.SetBinding (VisualElement.TranslationXProperty, new Binding () {
 					Path = "OffsetFromCenterXY",
 					Converter = (IValueConverter) FindResource ("CommaSepArgs2IntByParamIndex"),
 					ConverterParameter = "0"
 				});
-				// The same OffsetFromCenterXY text feeds both offsets. The parameter picks the
-				// comma-separated part: "0" gives X here and "1" gives Y below.
-				label.SetBinding (VisualElement.TranslationXProperty, bindingBase10);
 
-				var bindingBase11 = (new Binding () {
+				label.SetBinding (VisualElement.TranslationYProperty, new Binding () {
 					Path = "OffsetFromCenterXY",
 					Converter = (IValueConverter) FindResource ("CommaSepArgs2IntByParamIndex"),
 					ConverterParameter = "1"
 				});
-				label.SetBinding (VisualElement.TranslationYProperty, bindingBase11);
 
-				var bindingBase6 = (new Binding () { Path = "Power" });
-				label.SetBinding (Label.FontSizeProperty, bindingBase6);
+				label.SetBinding (Label.FontSizeProperty, new Binding () { Path = "Power" });
 
 				// Every size change of each tag is reported to the page's handler.
 				label.SizeChanged += root.Tag_SizeChanged;
@@ -107,21 +94,21 @@ namespace SomeoneLikeMe
 				backgroundBinding.Bindings.Add (new Binding () { Path = "IsMyLike" });
 				label.SetBinding (VisualElement.BackgroundColorProperty, backgroundBinding);
 
-				var bindingBase20 = new MultiBinding () {
+				var textColorBinding = new MultiBinding () {
 					Converter = (IMultiValueConverter) FindResource ("SelectedLikeName_LikeInterest2Color")
 				};
-				bindingBase20.Bindings.Add (new Binding () { Path = "Name" });
-				bindingBase20.Bindings.Add (new Binding () { Path = "Interest" });
-				bindingBase20.Bindings.Add (new Binding () {
+				textColorBinding.Bindings.Add (new Binding () { Path = "Name" });
+				textColorBinding.Bindings.Add (new Binding () { Path = "Interest" });
+				textColorBinding.Bindings.Add (new Binding () {
 					Source = new RelativeBindingSource (RelativeBindingSourceMode.FindAncestor, typeof (ContentPage)),
 					Path = "BindingContext.SelectedLike.Name"
 				});
-				bindingBase20.Bindings.Add (new Binding () { Path = "IsMyLike" });
-				bindingBase20.Bindings.Add (new Binding () {
+				textColorBinding.Bindings.Add (new Binding () { Path = "IsMyLike" });
+				textColorBinding.Bindings.Add (new Binding () {
 					Source = new RelativeBindingSource (RelativeBindingSourceMode.FindAncestor, typeof (ContentPage)),
 					Path = "BindingContext.Likes.Values"
 				});
-				label.SetBinding (Label.TextColorProperty, bindingBase20);
+				label.SetBinding (Label.TextColorProperty, textColorBinding);
 
 				return label;
 			}

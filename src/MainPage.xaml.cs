@@ -544,7 +544,7 @@ namespace SomeoneLikeMe
 
                 grdEnlargedMatchedPersonBoard.ScaleTo(grdMatchedTagsCloudScaledNow.Scale, EnlargeSearchMatchAnimationDurationMilSec, EnlargeSearchMatchAnimationEasing);
                 // Restore Original MatchesTagsCloud
-                grdMatchedTagsCloudScaledNow.FadeTo(1, EnlargeSearchMatchAnimationDurationMilSec / 1, EnlargeSearchMatchAnimationEasing);
+                grdMatchedTagsCloudScaledNow.FadeTo(1, EnlargeSearchMatchAnimationDurationMilSec, EnlargeSearchMatchAnimationEasing);
                 // Restore translation
                 grdEnlargedMatchedPersonBoard.FadeTo(0, EnlargeSearchMatchAnimationDurationMilSec, EnlargeSearchMatchAnimationEasing);
                 // Only this move is awaited. The scale and fades alongside it share its duration,
