@@ -236,7 +236,7 @@ namespace SomeoneLikeMe
             {
                 // the persons are read at start; a search right after it waits for them
                 await StaticUsefulListsCreated;
-                var PersonsLikeMe1 = AllPersons.Where(person => (person as PersonFromDB)?.FirebaseDbKey != MyFirebaseDBUid).Where(person => person.SelectedCountries?.Any(sc => sc != null
+                var PersonsLikeMe = AllPersons.Where(person => (person as PersonFromDB)?.FirebaseDbKey != MyFirebaseDBUid).Where(person => person.SelectedCountries?.Any(sc => sc != null
                          && me.SelectedCountries.Any(MyCountry => MyCountry.ToString().ToLower() == sc.ToString().ToLower()
                          )) ?? false).ToList().Where(person => me.SelectedCities.Count > 0 &&
                               (person.SelectedCities.Any(sc => sc != null
@@ -249,7 +249,7 @@ namespace SomeoneLikeMe
                                   (me.Gender == Genders.Trans && person.Gender == Genders.Trans)).ToList();
 
 
-                var PersonLikeMeWithLifeStyle1 = PersonsLikeMe1.Where(
+                var PersonsLikeMeWithLifeStyle = PersonsLikeMe.Where(
                     person => me.GeneralLook == person.GeneralLook && me.Religion == person.Religion &&
                     me.Height >= person.Height - person.HeightTolerance && me.Height <= person.Height + person.HeightTolerance &&
                     person.Height >= me.Height - me.HeightTolerance && person.Height <= me.Height + me.HeightTolerance &&
@@ -259,13 +259,13 @@ namespace SomeoneLikeMe
                     me.DecisionMakingTypecast == person.DecisionMakingTypecast &&
                     me.Diet == person.Diet).ToList();
 
-                if (PersonLikeMeWithLifeStyle1.Count > 0)
+                if (PersonsLikeMeWithLifeStyle.Count > 0)
                 {
-                    return PersonLikeMeWithLifeStyle1;
+                    return PersonsLikeMeWithLifeStyle;
                 }
                 else
                 {
-                    return PersonsLikeMe1;
+                    return PersonsLikeMe;
 
                 }
             }

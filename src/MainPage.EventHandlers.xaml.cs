@@ -64,40 +64,38 @@ namespace SomeoneLikeMe
                 if (!(e.Element is Grid))
                     return;
 
-                double fullfillDeskPlaceGridHeight = (e.Element as View).HeightRequest;
-                double fullfillDeskPlaceGridWidth = (e.Element as View).WidthRequest;
+                double gridHeightRequest = (e.Element as View).HeightRequest;
+                double gridWidthRequest = (e.Element as View).WidthRequest;
 
-                AbsoluteLayout absFullfillDeskLayout = sender as AbsoluteLayout;
-                double wAbsPLM = (sender as AbsoluteLayout).Width;
-
-                double fullfilledPersonLayoutWidth = fullfillDeskPlaceGridWidth;
+                AbsoluteLayout absLayout = sender as AbsoluteLayout;
+                double wAbsPLM = absLayout.Width;
 
                 // Tile width is what is left after Spacing is placed before, between and after the
                 // tiles, split evenly. With Width 360, Spacing 10 and 3 per row: (360 - 40) / 3 =
                 // 106.67.
-                double fullfiledrSvWidth = (wAbsPLM - (Spacing * (NumOfChiledsPerRow + 1))) / NumOfChiledsPerRow;
+                double tileWidth = (wAbsPLM - (Spacing * (NumOfChiledsPerRow + 1))) / NumOfChiledsPerRow;
                 // Keeps the grid's requested aspect ratio. With a 300 x 450 request, a 106.67 wide
                 // tile is 160 high.
-                double fullfiledrSvHeight = fullfiledrSvWidth * (fullfillDeskPlaceGridHeight / fullfillDeskPlaceGridWidth);
+                double tileHeight = tileWidth * (gridHeightRequest / gridWidthRequest);
                 // The new child is already in Children, so the count includes it. Hence the "- 1"
                 // when computing its slot below.
-                int childsCount = absFullfillDeskLayout.Children.Count();
+                int childsCount = absLayout.Children.Count();
                 double NumOfRows = Math.Ceiling((double)childsCount / NumOfChiledsPerRow);
                 Grid grdPLMBoardScaled = e.Element as Grid;
                 // Shrinks the full-size grid to the tile width, e.g. 106.67 / 300 = 0.356. A Scale
                 // below 1 is what the tap handler uses to tell a tile from an enlarged view.
-                grdPLMBoardScaled.Scale = fullfiledrSvWidth / fullfilledPersonLayoutWidth;
+                grdPLMBoardScaled.Scale = tileWidth / gridWidthRequest;
                 // Grows the layout to fit every row. With 4 children, 3 per row and Spacing 10: 10
                 // + 2 * (160 + 10) = 350.
-                absFullfillDeskLayout.HeightRequest = Spacing + NumOfRows * (fullfiledrSvHeight + Spacing);
+                absLayout.HeightRequest = Spacing + NumOfRows * (tileHeight + Spacing);
 
-                // rowIndex holds the position within the row and colIndex the row number. The 5th
-                // child with 3 per row gets rowIndex 1 and colIndex 1.
-                int rowIndex = (childsCount - 1) % NumOfChiledsPerRow;
-                int colIndex = (childsCount - 1) / NumOfChiledsPerRow;
+                // colIndex holds the position within the row and rowIndex the row number. The 5th
+                // child with 3 per row gets colIndex 1 and rowIndex 1.
+                int colIndex = (childsCount - 1) % NumOfChiledsPerRow;
+                int rowIndex = (childsCount - 1) / NumOfChiledsPerRow;
 
-                double x = Spacing + (rowIndex * (fullfiledrSvWidth + Spacing));
-                double y = Spacing + (colIndex * (fullfiledrSvHeight + Spacing));
+                double x = Spacing + (colIndex * (tileWidth + Spacing));
+                double y = Spacing + (rowIndex * (tileHeight + Spacing));
                 grdPLMBoardScaled.TranslationX = x;
                 grdPLMBoardScaled.TranslationY = y;
             }
