@@ -70,7 +70,7 @@ namespace SomeoneLikeMe
                 pf.Segments.Add(new ArcSegment(sp
                    , new Size(r, r), 90, SweepDirection.Clockwise, false));
 
-                ((PathGeometry)pg).Figures.Add(pf);
+                pg.Figures.Add(pf);
 
                 return pg;
             }

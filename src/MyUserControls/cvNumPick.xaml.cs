@@ -74,7 +74,7 @@ namespace MyUserControls
         {
             ValueStep = -1;//On Pressed set step value to -1
             //start the timer for repeatedly change value  when on Pressed
-            tmrPressedChangeValue.Change(TmrPressedChangeValueStepIntervalMilSec, (int)TmrPressedChangeValueStepIntervalMilSec);
+            tmrPressedChangeValue.Change(TmrPressedChangeValueStepIntervalMilSec, TmrPressedChangeValueStepIntervalMilSec);
         }
 
         private void ValDown_Clicked(object sender, EventArgs e)
@@ -92,7 +92,7 @@ namespace MyUserControls
         {
             ValueStep = 1;//On Pressed set step value to 1
             //start the timer for repeatedly change value  when on Pressed
-            tmrPressedChangeValue.Change(TmrPressedChangeValueStepIntervalMilSec, (int)TmrPressedChangeValueStepIntervalMilSec);
+            tmrPressedChangeValue.Change(TmrPressedChangeValueStepIntervalMilSec, TmrPressedChangeValueStepIntervalMilSec);
         }
 
         private void ValUp_Clicked(object sender, EventArgs e)
